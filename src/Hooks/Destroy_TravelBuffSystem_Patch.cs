@@ -33,9 +33,7 @@ namespace CasualSiege.Hooks
                     var owner = __instance.EntityManager.GetComponentData<EntityOwner>(entity).Owner;
                     if (!__instance.EntityManager.HasComponent<PlayerCharacter>(owner))
                     {
-                        // This return ends the whole loop, so later coffins in the same update are
-                        // not processed.
-                        return;
+                        continue;
                     }
 
                     var userEntity = __instance.EntityManager.GetComponentData<PlayerCharacter>(owner).UserEntity._Entity;
