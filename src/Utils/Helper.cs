@@ -38,10 +38,10 @@ namespace CasualSiege.Utils
             int? team = entityManager.HasComponent<Team>(characterEntity) ? entityManager.GetComponentData<Team>(characterEntity).Value : null;
 
             allies = entityManager.CreateEntityQuery(typeof(User)).ToEntityArray(Allocator.Temp)
-                .ToDictionary(user => user, user => entityManager.GetComponentData<User>(user).LocalCharacter._Entity)
-                .Where(ally => !ally.Value.Equals(characterEntity) && entityManager.HasComponent<Team>(ally.Value)
-                    && entityManager.GetComponentData<Team>(ally.Value).Value == team)
-                .ToDictionary(ally => ally.Key, ally => ally.Value);
+                .Select(user => (User: user, Character: entityManager.GetComponentData<User>(user).LocalCharacter._Entity))
+                .Where(ally => !ally.Character.Equals(characterEntity) && entityManager.HasComponent<Team>(ally.Character)
+                    && entityManager.GetComponentData<Team>(ally.Character).Value == team)
+                .ToDictionary(ally => ally.User, ally => ally.Character);
 
             return allies.Count;
         }
