@@ -72,11 +72,11 @@ namespace CasualSiege.Hooks
 
                         foreach (var ally in allyInfo.Allies)
                         {
-                            PlayerData data1;
-                            PlayerCache.TryGetValue(ally.Key, out data1);
+                            PlayerData allyData;
+                            PlayerCache.TryGetValue(ally.Key, out allyData);
 
                             // A single online ally is enough to let the damage through.
-                            if (data1.IsConnected)
+                            if (allyData.IsConnected)
                             {
                                 return;
                             }
