@@ -21,9 +21,9 @@ namespace CasualSiege.Hooks
         /// </summary>
         static void Postfix(Destroy_TravelBuffSystem __instance)
         {
-            var system = __instance.__OnUpdate_LambdaJob0_entityQuery;
+            var query = __instance.__OnUpdate_LambdaJob0_entityQuery;
             // Temp allocation lives only for this call.
-            var entities = system.ToEntityArray(Unity.Collections.Allocator.Temp);
+            var entities = query.ToEntityArray(Unity.Collections.Allocator.Temp);
 
             foreach (var entity in entities)
             {
